@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using WzPrgShell;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using System.Runtime.InteropServices;
@@ -584,7 +583,7 @@ namespace MiraTia.API
 
         /// <summary>
         /// This fills fileName and shareLinks for item idx and returns its provider ID.
-        /// SPID_CloudStorage_Unknown means there is no item at that index.
+        /// SPID_UNKNOWN means there is no item at that index.
         /// </summary>
         private static ElviNixProviderIDs GetSharedURI(IntPtr sharedList, int idx, StringBuilder fileName, StringBuilder shareLinks)
         {
@@ -879,12 +878,12 @@ namespace MiraTia.API
                 int idx = 0;
                 IntPtr storageProvider = cloudProvider;
 
-                // The loop runs until GetSharedURI reports SPID_CloudStorage_Unknown, which ends
+                // The loop runs until GetSharedURI reports SPID_UNKNOWN, which ends
                 // the list. The fileName and shareLink buffers are reused for every index, so each
                 // item's link is copied out with ToString before the next call overwrites it. If
                 // the picker returns no items, the loop body never runs and an empty list is
                 // returned.
-                while (GetSharedURI(sharedPtr, idx, fileName, shareLink) != ElviNixProviderIDs.SPID_CloudStorage_Unknown)
+                while (GetSharedURI(sharedPtr, idx, fileName, shareLink) != ElviNixProviderIDs.SPID_UNKNOWN)
                 {
                     //currently all items in the sharedlist have the same storage provider
                     //but it may be changed in the future, so still iterate the items, but use the temp one

@@ -51,6 +51,13 @@ uint16_t *u8_to_u16(const char *s, size_t *units)
     return out;
 }
 
+uint16_t *u16_dup(const uint16_t *s)
+{
+    if (!s) return NULL;
+    size_t bytes = (u16len(s) + 1) * sizeof(uint16_t);
+    return memcpy(malloc(bytes), s, bytes);
+}
+
 void u16_copy(uint16_t *dst, size_t cap, const uint16_t *src)
 {
     if (!dst || cap == 0) return;

@@ -13,6 +13,8 @@ size_t u16len(const uint16_t *s);
 char *u16_to_u8(const uint16_t *s);
 /* New UTF-16 copy of a UTF-8 string (free it); NULL for NULL. *units gets its length if given. */
 uint16_t *u8_to_u16(const char *s, size_t *units);
+/* New copy of a UTF-16 string (free it); NULL for NULL. */
+uint16_t *u16_dup(const uint16_t *s);
 /* Copies src into dst, which holds cap units; truncates so the terminator fits. */
 void u16_copy(uint16_t *dst, size_t cap, const uint16_t *src);
 

@@ -52,12 +52,14 @@ namespace MiraTia.Utils
 
 		public static string GetShortPathName(string longPath)
 		{
-			// Paths under 260 characters are returned unchanged, and on API failure the long path
-			// is returned.
+			// Paths under 260 characters are returned unchanged, and on API failure, or when the
+			// short path does not fit the buffer (the API then returns the size it needs), the
+			// long path is returned.
 			if (longPath.Length < 260) return longPath;
 
 			var shortPath = new StringBuilder(260);
-			if (NativeMethods.GetShortPathName(longPath, shortPath, shortPath.Capacity) != 0)
+			int length = NativeMethods.GetShortPathName(longPath, shortPath, shortPath.Capacity);
+			if (length != 0 && length < shortPath.Capacity)
 				return shortPath.ToString();
 			else
 				return longPath;

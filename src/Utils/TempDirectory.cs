@@ -65,7 +65,9 @@ namespace MiraTia.Utils
 			File.WriteAllLines(path, files, Encoding.Unicode);
 
 			var dir = AppDomain.CurrentDomain.BaseDirectory;
-			var fileName = dir + "WzWipe32.exe";
+			// BaseDirectory need not end with a separator (Mono leaves it off for an AppDomain
+			// whose ApplicationBase has none), so the name is combined, not appended.
+			var fileName = Path.Combine(dir, "WzWipe32.exe");
 			var arguments = "\"@" + path + '"';
 			var process = System.Diagnostics.Process.Start(fileName, arguments);
 

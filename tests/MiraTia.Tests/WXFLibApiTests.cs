@@ -150,6 +150,13 @@ namespace MiraTia.Tests
 		}
 
 		[Fact]
+		public void GetCloudImageGivesTheProviderIcon()
+		{
+			using (var image = WXFLibApi.GetCloudImage(StorageProvider("Dropbox")))
+				Assert.Equal(new System.Drawing.Size(32, 32), image.Size);
+		}
+
+		[Fact]
 		public void SaveZipDialogKeepsTheConversionBitThroughTheManager()
 		{
 			string folder = cloudRoot, file = "report.zip", password;

@@ -3,6 +3,7 @@
 #include "stubutil.h"
 
 #include <ctype.h>
+#include <dirent.h>
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
@@ -65,6 +66,32 @@ void u16_copy(uint16_t *dst, size_t cap, const uint16_t *src)
     if (n >= cap) n = cap - 1;
     if (n) memcpy(dst, src, n * sizeof(uint16_t));
     dst[n] = 0;
+}
+
+static int compare_names(const void *a, const void *b)
+{
+    return strcmp(*(char *const *)a, *(char *const *)b);
+}
+
+char **list_files(const char *folder, size_t *count)
+{
+    char **names = NULL;
+    *count = 0;
+    DIR *dir = folder ? opendir(folder) : NULL;
+    struct dirent *e;
+    while (dir && (e = readdir(dir))) {
+        char *path = malloc(strlen(folder) + strlen(e->d_name) + 2);
+        sprintf(path, "%s/%s", folder, e->d_name);
+        struct stat st;
+        if (stat(path, &st) == 0 && S_ISREG(st.st_mode)) {
+            names = realloc(names, (*count + 1) * sizeof *names);
+            names[(*count)++] = strdup(e->d_name);
+        }
+        free(path);
+    }
+    if (dir) closedir(dir);
+    qsort(names, *count, sizeof *names, compare_names);
+    return names;
 }
 
 char *monoreg_key_dir(const char *subkey)

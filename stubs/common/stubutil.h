@@ -18,6 +18,10 @@ uint16_t *u16_dup(const uint16_t *s);
 /* Copies src into dst, which holds cap units; truncates so the terminator fits. */
 void u16_copy(uint16_t *dst, size_t cap, const uint16_t *src);
 
+/* The names of the regular files in folder, sorted by name (free each and the array); *count
+ * gets their number, 0 for a missing folder. */
+char **list_files(const char *folder, size_t *count);
+
 /* The folder Mono keeps HKLM\subkey in ($MONO_REGISTRY_PATH/LocalMachine, default
  * /etc/mono/registry; key names lower-cased), or NULL when the key does not exist. Free it. */
 char *monoreg_key_dir(const char *subkey);

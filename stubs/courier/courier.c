@@ -4,12 +4,10 @@
  * as a user who accepts what they show. Strings arrive as UTF-16. */
 #include "../common/stubutil.h"
 
-#include <dirent.h>
 #include <stdbool.h>
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
-#include <sys/stat.h>
 #include <zip.h>
 
 /* MiraTia.API.Encryption, Compression, ConversionFlag, ValidateFileFlag and ValidateFileResult. */
@@ -185,44 +183,23 @@ bool SaveAsZipDlg(void *hwnd, const uint16_t *init_folder, const uint16_t *defau
     return true;
 }
 
-static int compare_names(const void *a, const void *b)
-{
-    return strcmp(*(char *const *)a, *(char *const *)b);
-}
-
 /* The large-file picker, as a user who selects every file in the folder. */
 bool FileSelectDlg(void *hwnd, const uint16_t *path16, store_string_fn store)
 {
     (void)hwnd;
     char *path = u16_to_u8(path16);
-    DIR *dir = path ? opendir(path) : NULL;
-    if (!dir) {
-        free(path);
-        return false;
-    }
-    char **files = NULL;
-    size_t count = 0;
-    struct dirent *e;
-    while ((e = readdir(dir))) {
-        char *full = malloc(strlen(path) + strlen(e->d_name) + 2);
-        sprintf(full, "%s/%s", path, e->d_name);
-        struct stat st;
-        if (stat(full, &st) == 0 && S_ISREG(st.st_mode)) {
-            files = realloc(files, (count + 1) * sizeof *files);
-            files[count++] = full;
-        } else {
-            free(full);
-        }
-    }
-    closedir(dir);
-    qsort(files, count, sizeof *files, compare_names);
+    size_t count;
+    char **names = list_files(path, &count);
     for (size_t i = 0; i < count; i++) {
-        uint16_t *s = u8_to_u16(files[i], NULL);
+        char *full = malloc(strlen(path) + strlen(names[i]) + 2);
+        sprintf(full, "%s/%s", path, names[i]);
+        uint16_t *s = u8_to_u16(full, NULL);
         store(s);
         free(s);
-        free(files[i]);
+        free(full);
+        free(names[i]);
     }
-    free(files);
+    free(names);
     free(path);
     return count > 0;
 }

@@ -6,7 +6,6 @@
  * given, with the signatures that MiraTia's WXFLibApi declares. Strings are UTF-16. */
 #include "../common/stubutil.h"
 
-#include <dirent.h>
 #include <dlfcn.h>
 #include <stdbool.h>
 #include <stdio.h>
@@ -315,11 +314,6 @@ void DeleteSharedList(provider *p, shared_list *list)
     free(list);
 }
 
-static int compare_names(const void *a, const void *b)
-{
-    return strcmp(*(char *const *)a, *(char *const *)b);
-}
-
 /* The picker window, as a user who picks every file in the provider's folder. */
 bool GetSharedListFromOpenPicker(manager *m, provider *p, void *owner, shared_list *list)
 {
@@ -336,25 +330,11 @@ bool GetSharedListFromOpenPicker(manager *m, provider *p, void *owner, shared_li
     clear_list(list);
 
     char *folder = cloud_folder(p);
-    DIR *dir = opendir(folder);
-    char **names = NULL;
-    int count = 0;
-    struct dirent *e;
-    while (dir && (e = readdir(dir))) {
-        char *path = malloc(strlen(folder) + strlen(e->d_name) + 2);
-        sprintf(path, "%s/%s", folder, e->d_name);
-        struct stat st;
-        if (stat(path, &st) == 0 && S_ISREG(st.st_mode)) {
-            names = realloc(names, (count + 1) * sizeof *names);
-            names[count++] = strdup(e->d_name);
-        }
-        free(path);
-    }
-    if (dir) closedir(dir);
-    qsort(names, count, sizeof *names, compare_names);
+    size_t count;
+    char **names = list_files(folder, &count);
 
     list->items = calloc(count ? count : 1, sizeof *list->items);
-    for (int i = 0; i < count; i++) {
+    for (size_t i = 0; i < count; i++) {
         char *link = malloc(strlen(folder) + strlen(names[i]) + 16);
         sprintf(link, "file://%s/%s", folder, names[i]);
         list->items[i].id = p->id;
@@ -363,7 +343,7 @@ bool GetSharedListFromOpenPicker(manager *m, provider *p, void *owner, shared_li
         free(link);
         free(names[i]);
     }
-    list->count = count;
+    list->count = (int)count;
     free(names);
     free(folder);
     return count > 0;

@@ -864,6 +864,8 @@ namespace MiraTia.API
                         MessageBox.Show(errorSb.ToString(), Resource.APP_TITLE, MessageBoxButtons.OK);
                     }
 
+                    DeleteSharedList(cloudProvider, sharedPtr);
+
                     if (changedContext == true)
                         SynchronizationContext.SetSynchronizationContext(oldContext);
 

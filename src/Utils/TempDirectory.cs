@@ -57,7 +57,7 @@ namespace MiraTia.Utils
 		private void SecureDelete()
 		{
 			// Only top-level files are listed. The list is written as UTF-16 and passed as "@path"
-			// to WzWipe32.exe, and the call blocks until it exits.
+			// to WzWipe32.exe, and the call blocks until it exits; the list is then deleted.
 			var files = Directory.GetFiles(folder);
 			if (files.Length == 0) return;
 
@@ -69,9 +69,10 @@ namespace MiraTia.Utils
 			// whose ApplicationBase has none), so the name is combined, not appended.
 			var fileName = Path.Combine(dir, "WzWipe32.exe");
 			var arguments = "\"@" + path + '"';
-			var process = System.Diagnostics.Process.Start(fileName, arguments);
+			using (var process = System.Diagnostics.Process.Start(fileName, arguments))
+				process.WaitForExit();
 
-			process.WaitForExit();
+			File.Delete(path);
 		}
 	}
 }

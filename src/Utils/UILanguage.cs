@@ -51,8 +51,8 @@ namespace MiraTia.Utils
 		}
 
 		/// <summary>
-		/// The finalizer runs on the finalizer thread, so it restores that thread's culture, not
-		/// the creator's; dispose on the creating thread.
+		/// The finalizer runs on the finalizer thread, so it leaves every culture as it is; only
+		/// Dispose on the creating thread restores the creator's.
 		/// </summary>
 		~UILanguage()
 		{
@@ -61,7 +61,7 @@ namespace MiraTia.Utils
 
 		private void Dispose(bool disposing)
 		{
-			if (oldCultureInfo != null)
+			if (disposing && oldCultureInfo != null)
 			{
 				try
 				{

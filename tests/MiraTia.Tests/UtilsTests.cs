@@ -75,6 +75,43 @@ namespace MiraTia.Tests
 			Assert.Equal(old.Name, UILanguage.LanguageName);
 		}
 
+		private class CultureProbe
+		{
+			public static CultureInfo Seen;
+			~CultureProbe() { Seen = Thread.CurrentThread.CurrentUICulture; }
+		}
+
+		private static void MakeAndCollect(ThreadStart abandon)
+		{
+			// Made on a thread that then ends, so nothing on a stack keeps the object alive.
+			var thread = new Thread(abandon);
+			thread.Start();
+			thread.Join();
+			GC.Collect();
+			GC.WaitForPendingFinalizers();
+		}
+
+		[Fact]
+		public void AnUndisposedScopeLeavesTheFinalizerThreadsCulture()
+		{
+			try
+			{
+				UILanguage.Culture = CultureInfo.GetCultureInfo("de-DE");
+				MakeAndCollect(() =>
+				{
+					Thread.CurrentThread.CurrentUICulture = CultureInfo.GetCultureInfo("fr-FR");
+					new UILanguage();
+				});
+			}
+			finally
+			{
+				UILanguage.Culture = null;
+			}
+			MakeAndCollect(() => new CultureProbe());
+			Assert.NotNull(CultureProbe.Seen);
+			Assert.NotEqual("fr-FR", CultureProbe.Seen.Name);
+		}
+
 		[Fact]
 		public void ResourceStringsResolve()
 		{

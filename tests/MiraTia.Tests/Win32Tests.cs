@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using MiraTia.API;
 using MiraTia.Utils;
@@ -55,6 +56,7 @@ namespace MiraTia.Tests
 		public void SecureTempDirectoryWipesItsFiles()
 		{
 			var outside = Path.GetTempFileName();
+			var tempFiles = Directory.GetFiles(Path.GetTempPath(), "tmp*.tmp");
 			string folder;
 			using (var temp = new TempDirectory(true))
 			{
@@ -66,6 +68,8 @@ namespace MiraTia.Tests
 			}
 			Assert.False(Directory.Exists(folder));
 			Assert.Equal(new byte[6], File.ReadAllBytes(outside));
+			// The list of names handed to the wiper goes with the folder.
+			Assert.Empty(Directory.GetFiles(Path.GetTempPath(), "tmp*.tmp").Except(tempFiles));
 			File.Delete(outside);
 
 			var kept = new TempDirectory(true);

@@ -42,7 +42,7 @@ typedef struct provider {
     char *profile; /* the signed-in profile, NULL when signed out */
     int last_error_code;
     uint16_t *last_error;
-    bool options_set, selected;
+    bool selected;
     options *registered;
 } provider;
 
@@ -50,8 +50,7 @@ typedef struct manager {
     provider providers[PROVIDER_COUNT];
     int enum_pos;
     provider *default_storage;
-    void *root_key;
-    uint16_t *wxf_key, *target;
+    uint16_t *target;
 } manager;
 
 typedef struct shared_item {
@@ -60,7 +59,6 @@ typedef struct shared_item {
 } shared_item;
 
 typedef struct shared_list {
-    provider *owner;
     shared_item *items;
     int count;
 } shared_list;
@@ -104,17 +102,15 @@ void DeleteWzExtensionsManager(manager *m)
         free(m->providers[i].name);
         free(m->providers[i].last_error);
     }
-    free(m->wxf_key);
     free(m);
 }
 
+/* The settings key is not read: nothing here keeps settings. */
 uint32_t Init(manager *m, void *root_key, const uint16_t *wxf_key)
 {
-    if (!m) return 1;
-    m->root_key = root_key;
-    free(m->wxf_key);
-    m->wxf_key = u16_dup(wxf_key);
-    return 0;
+    (void)root_key;
+    (void)wxf_key;
+    return m ? 0 : 1;
 }
 
 /* The provider with that ID when it has every capability asked, else NULL. */
@@ -290,9 +286,7 @@ int GetLastErrorCodeOfProvider(provider *p)
 shared_list *CreateSharedList(provider *p)
 {
     if (!is_storage(p)) return NULL;
-    shared_list *list = calloc(1, sizeof *list);
-    list->owner = p;
-    return list;
+    return calloc(1, sizeof(shared_list));
 }
 
 static void clear_list(shared_list *list)
@@ -396,13 +390,10 @@ bool ShowProviderOptions(manager *m, int spid, int spc, const uint16_t *hinst_ap
 {
     (void)hinst_app;
     (void)owner;
-    provider *p = find(m, spid, spc);
-    if (!p) return false;
-    p->options_set = true;
-    return true;
+    return find(m, spid, spc) != NULL;
 }
 
-/* Shows the window only while the options are not set; either way they are set afterwards. */
+/* Answers as ShowProviderOptions: the defaults are accepted whether or not the window shows. */
 bool ShowProviderOptionsWhenNoOptionsSet(manager *m, int spid, int spc, const uint16_t *hinst_app, void *owner)
 {
     return ShowProviderOptions(m, spid, spc, hinst_app, owner);

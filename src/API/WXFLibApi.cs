@@ -55,21 +55,21 @@ namespace MiraTia.API
             private const string WZWXFLIB32 = "WXFManager32.dll";
             private const string WZWXFLIB64 = "WXFManager64.dll";
 
-            [DllImport("WXFManager32.dll", EntryPoint = "CreateWzExtensionsManager")]
+            [DllImport(WZWXFLIB32, EntryPoint = "CreateWzExtensionsManager")]
             internal static extern IntPtr CreateWzExtensionsManager32();
 
-            [DllImport("WXFManager32.dll", EntryPoint = "DeleteWzExtensionsManager")]
+            [DllImport(WZWXFLIB32, EntryPoint = "DeleteWzExtensionsManager")]
             internal static extern void DeleteWzExtensionsManager32(IntPtr managerPtr);
 
             /// <summary>
             /// CharSet.Unicode sends the registry key path as a UTF-16 string, which the native
             /// Init receives as a wide-character string.
             /// </summary>
-            [DllImport("WXFManager32.dll", EntryPoint = "Init", CharSet = CharSet.Unicode)]
+            [DllImport(WZWXFLIB32, EntryPoint = "Init", CharSet = CharSet.Unicode)]
             internal static extern uint Init32(IntPtr managerPtr, IntPtr rootKey, string wxfKey);
 
 
-            [DllImport("WXFManager32.dll", EntryPoint = "Deinit")]
+            [DllImport(WZWXFLIB32, EntryPoint = "Deinit")]
             internal static extern void Deinit32(IntPtr managerPtr);
 
             /// <summary>
@@ -77,107 +77,107 @@ namespace MiraTia.API
             /// would read extra bytes beyond the value the native side returns. The same rule
             /// applies to every bool return marked I1 in this class.
             /// </summary>
-            [DllImport("WXFManager32.dll", EntryPoint = "Login", CharSet = CharSet.Unicode)]
+            [DllImport(WZWXFLIB32, EntryPoint = "Login", CharSet = CharSet.Unicode)]
             [return: MarshalAs(UnmanagedType.I1)]
             internal static extern bool Login32([In]IntPtr WXFManager, [In]IntPtr cloudProvider, [In] string profileName, [In] IntPtr owner);
 
-            [DllImport("WXFManager32.dll", EntryPoint = "Logout", CharSet = CharSet.Unicode)]
+            [DllImport(WZWXFLIB32, EntryPoint = "Logout", CharSet = CharSet.Unicode)]
             [return: MarshalAs(UnmanagedType.I1)]
             internal static extern bool Logout32([In] IntPtr WXFManager, [In] IntPtr cloudProvider, [In] string profileName, [In] IntPtr owner);
 
 
-            [DllImport("WXFManager32.dll", EntryPoint = "IsAuthorized", CharSet = CharSet.Unicode)]
+            [DllImport(WZWXFLIB32, EntryPoint = "IsAuthorized", CharSet = CharSet.Unicode)]
             [return: MarshalAs(UnmanagedType.I1)]
             internal static extern bool IsAuthorized32([In] IntPtr WXFManager, [In] IntPtr cloudProvider, [In] string profileName, [In] IntPtr owner);
 
-            [DllImport("WXFManager32.dll", EntryPoint = "EnumProvidersReset")]
+            [DllImport(WZWXFLIB32, EntryPoint = "EnumProvidersReset")]
             internal static extern void EnumProvidersReset32([In] IntPtr WXFManager);
 
-            [DllImport("WXFManager32.dll", EntryPoint = "EnumStorageProviders")]
+            [DllImport(WZWXFLIB32, EntryPoint = "EnumStorageProviders")]
             internal static extern IntPtr EnumStorageProviders32([In] IntPtr WXFManager);
 
-            [DllImport("WXFManager32.dll", EntryPoint = "SetDefaultStorageProvider")]
+            [DllImport(WZWXFLIB32, EntryPoint = "SetDefaultStorageProvider")]
             [return: MarshalAs(UnmanagedType.I1)]
             internal static extern bool SetDefaultStorageProvider32(IntPtr managerPtr, IntPtr cloudSvcPtr);
 
-            [DllImport("WXFManager32.dll", EntryPoint = "GetDefaultStorageProvider")]
+            [DllImport(WZWXFLIB32, EntryPoint = "GetDefaultStorageProvider")]
             internal static extern IntPtr GetDefaultStorageProvider32(IntPtr managerPtr);
 
-            [DllImport("WXFManager32.dll", EntryPoint = "GetName")]
+            [DllImport(WZWXFLIB32, EntryPoint = "GetName")]
             internal static extern IntPtr GetName32([In] IntPtr provider);
 
-            [DllImport("WXFManager32.dll", EntryPoint = "GetShortDescription", CharSet = CharSet.Unicode)]
+            [DllImport(WZWXFLIB32, EntryPoint = "GetShortDescription", CharSet = CharSet.Unicode)]
             internal static extern int GetShortDescription32([In] IntPtr provider, [In] ElviNixProviderCaps spc, [Out] StringBuilder shortDesc, [In, Out] ref int shortDescLength);
 
-            [DllImport("WXFManager32.dll", EntryPoint = "CreateSharedList")]
+            [DllImport(WZWXFLIB32, EntryPoint = "CreateSharedList")]
             internal static extern IntPtr CreateSharedList32(IntPtr cloudSvcPtr);
 
-            [DllImport("WXFManager32.dll", EntryPoint = "GetSharedListFromOpenPicker")]
+            [DllImport(WZWXFLIB32, EntryPoint = "GetSharedListFromOpenPicker")]
             [return: MarshalAs(UnmanagedType.I1)]
             internal static extern bool GetSharedListFromOpenPicker32(IntPtr managerPtr, IntPtr cloudSvcPtr, IntPtr owner, IntPtr sharedListPtr);
 
-            [DllImport("WXFManager32.dll", EntryPoint = "GetSharedURI", CharSet = CharSet.Unicode)]
+            [DllImport(WZWXFLIB32, EntryPoint = "GetSharedURI", CharSet = CharSet.Unicode)]
             internal static extern ElviNixProviderIDs GetSharedURI32(IntPtr sharedList, int idx, StringBuilder fileName, StringBuilder shareLinks);
 
-            [DllImport("WXFManager32.dll", EntryPoint = "DeleteSharedList")]
+            [DllImport(WZWXFLIB32, EntryPoint = "DeleteSharedList")]
             internal static extern void DeleteSharedList32(IntPtr cloudSvcPtr, IntPtr sharedListPtr);
 
-            [DllImport("WXFManager32.dll", EntryPoint = "ShowProviderOptions", CharSet = CharSet.Unicode)]
+            [DllImport(WZWXFLIB32, EntryPoint = "ShowProviderOptions", CharSet = CharSet.Unicode)]
             [return: MarshalAs(UnmanagedType.I1)]
             internal static extern bool ShowProviderOptions32(IntPtr managerPtr, ElviNixProviderIDs spid, ElviNixProviderCaps spc, string hinstApp, IntPtr owner);
 
-            [DllImport("WXFManager32.dll", EntryPoint = "ShowProviderOptionsWhenNoOptionsSet", CharSet = CharSet.Unicode)]
+            [DllImport(WZWXFLIB32, EntryPoint = "ShowProviderOptionsWhenNoOptionsSet", CharSet = CharSet.Unicode)]
             [return: MarshalAs(UnmanagedType.I1)]
             internal static extern bool ShowProviderOptionsWhenNoOptionsSet32(IntPtr managerPtr, ElviNixProviderIDs spid, ElviNixProviderCaps spc, string hinstApp, IntPtr owner);
 
-            [DllImport("WXFManager32.dll", EntryPoint = "IsProviderSupport")]
+            [DllImport(WZWXFLIB32, EntryPoint = "IsProviderSupport")]
             [return: MarshalAs(UnmanagedType.I1)]
             internal static extern bool IsProviderSupport32(IntPtr managerPtr, ElviNixProviderIDs spid, ElviNixProviderCaps spc);
 
-            [DllImport("WXFManager32.dll", EntryPoint = "GetCloudDiskSpace")]
+            [DllImport(WZWXFLIB32, EntryPoint = "GetCloudDiskSpace")]
             [return: MarshalAs(UnmanagedType.I1)]
             internal static extern bool GetCloudDiskSpace32(IntPtr cloudProvider, [Out] out UInt64 freeSpace, [Out] out UInt64 totalSpace);
 
-            [DllImport("WXFManager32.dll", EntryPoint = "CreatePrivateOptionsData")]
+            [DllImport(WZWXFLIB32, EntryPoint = "CreatePrivateOptionsData")]
             internal static extern IntPtr CreatePrivateOptionsData32(IntPtr managerPtr, ElviNixProviderIDs spid, ElviNixProviderCaps spc);
 
-            [DllImport("WXFManager32.dll", EntryPoint = "IsProviderOptionsSetEx")]
+            [DllImport(WZWXFLIB32, EntryPoint = "IsProviderOptionsSetEx")]
             [return: MarshalAs(UnmanagedType.I1)]
             internal static extern bool IsProviderOptionsSetEx32(IntPtr provider, IntPtr data);
 
-            [DllImport("WXFManager32.dll", EntryPoint = "RegisterPrivateOptionsData")]
+            [DllImport(WZWXFLIB32, EntryPoint = "RegisterPrivateOptionsData")]
             [return: MarshalAs(UnmanagedType.I1)]
             internal static extern bool RegisterPrivateOptionsData32(IntPtr managerPtr, ElviNixProviderIDs spid, ElviNixProviderCaps spc, IntPtr data);
 
-            [DllImport("WXFManager32.dll", EntryPoint = "UnregisterPrivateOptionsData")]
+            [DllImport(WZWXFLIB32, EntryPoint = "UnregisterPrivateOptionsData")]
             [return: MarshalAs(UnmanagedType.I1)]
             internal static extern bool UnregisterPrivateOptionsData32(IntPtr managerPtr, ElviNixProviderIDs spid, ElviNixProviderCaps spc);
 
-            [DllImport("WXFManager32.dll", EntryPoint = "DestroyPrivateOptionsData")]
+            [DllImport(WZWXFLIB32, EntryPoint = "DestroyPrivateOptionsData")]
             internal static extern void DestroyPrivateOptionsData32(IntPtr managerPtr, ElviNixProviderIDs spid, ElviNixProviderCaps spc, IntPtr data);
 
-            [DllImport("WXFManager32.dll", EntryPoint = "GetConfigurationEx")]
+            [DllImport(WZWXFLIB32, EntryPoint = "GetConfigurationEx")]
             [return: MarshalAs(UnmanagedType.I1)]
             internal static extern bool GetConfigurationEx32(IntPtr provider, ElviNixProviderCaps spc, IntPtr owner, IntPtr data);
 
-            [DllImport("WXFManager32.dll", EntryPoint = "GetProviderInstance")]
+            [DllImport(WZWXFLIB32, EntryPoint = "GetProviderInstance")]
             internal static extern IntPtr GetProviderInstance32(IntPtr managerPtr, ElviNixProviderIDs spid, ElviNixProviderCaps spc);
 
-            [DllImport("WXFManager32.dll", EntryPoint = "ShowOptionsDialogEx")]
+            [DllImport(WZWXFLIB32, EntryPoint = "ShowOptionsDialogEx")]
             [return: MarshalAs(UnmanagedType.I1)]
             internal static extern bool ShowOptionsDialogEx32(IntPtr provider, IntPtr owner, ElviNixProviderCaps spc, WzWizardPageTypes wpt, IntPtr hData);
 
-            [DllImport("WXFManager32.dll", EntryPoint = "GetBitmap")]
+            [DllImport(WZWXFLIB32, EntryPoint = "GetBitmap")]
             internal static extern IntPtr GetBitmap32(IntPtr baseProvider, ElviNixProviderCaps spc, WzWxfImageSizes wis);
 
 
-            [DllImport("WXFManager32.dll", EntryPoint = "SetProviderTarget", CharSet = CharSet.Unicode)]
+            [DllImport(WZWXFLIB32, EntryPoint = "SetProviderTarget", CharSet = CharSet.Unicode)]
             internal static extern void SetProviderTarget32(IntPtr managerPtr, string strTarget);
 
-            [DllImport("WXFManager32.dll", EntryPoint = "GetProviderTarget")]
+            [DllImport(WZWXFLIB32, EntryPoint = "GetProviderTarget")]
             internal static extern IntPtr GetProviderTarget32(IntPtr managerPtr);
 
-            [DllImport("WXFManager32.dll", EntryPoint = "SelectProviders")]
+            [DllImport(WZWXFLIB32, EntryPoint = "SelectProviders")]
             [return: MarshalAs(UnmanagedType.I1)]
             internal static extern bool SelectProviders32(IntPtr managerPtr, WzSetSelectedOptions sso, ElviNixProviderIDs spid, ElviNixProviderCaps spc);
 
@@ -185,7 +185,7 @@ namespace MiraTia.API
             /// The native side may call the isCancelled delegate while the transform runs. The
             /// managed delegate is kept reachable only for the length of this call.
             /// </summary>
-            [DllImport("WXFManager32.dll", EntryPoint = "ExecuteTransforms", CharSet = CharSet.Unicode)]
+            [DllImport(WZWXFLIB32, EntryPoint = "ExecuteTransforms", CharSet = CharSet.Unicode)]
             [return: MarshalAs(UnmanagedType.I1)]
             internal static extern bool ExecuteTransforms32(IntPtr managerPtr, bool fResetSelections,
                 IntPtr hwndParent,
@@ -195,149 +195,149 @@ namespace MiraTia.API
                 IntPtr context);
 
 
-            [DllImport("WXFManager32.dll", EntryPoint = "ProviderAccountLocked", CharSet = CharSet.Unicode)]
+            [DllImport(WZWXFLIB32, EntryPoint = "ProviderAccountLocked", CharSet = CharSet.Unicode)]
             [return: MarshalAs(UnmanagedType.I1)]
             internal static extern bool ProviderAccountLocked32(string strTarget, int readCap);
 
-            [DllImport("WXFManager32.dll", EntryPoint = "GetMaxUploadFileSizeEx", CharSet = CharSet.Unicode)]
+            [DllImport(WZWXFLIB32, EntryPoint = "GetMaxUploadFileSizeEx", CharSet = CharSet.Unicode)]
             internal static extern UInt64 GetMaxUploadFileSizeEx32(IntPtr cloudProvider);
 
-            [DllImport("WXFManager32.dll", EntryPoint = "GetLastErrorOfProvider", CharSet = CharSet.Unicode)]
+            [DllImport(WZWXFLIB32, EntryPoint = "GetLastErrorOfProvider", CharSet = CharSet.Unicode)]
             internal static extern void GetLastErrorOfProvider32(IntPtr provider, string file, StringBuilder lastError, ref int errorLength);
 
  
-            [DllImport("WXFManager32.dll", EntryPoint = "GetLastErrorCodeOfProvider", CharSet = CharSet.Unicode)]
+            [DllImport(WZWXFLIB32, EntryPoint = "GetLastErrorCodeOfProvider", CharSet = CharSet.Unicode)]
             internal static extern int GetLastErrorCodeOfProvider32(IntPtr provider);
 
 
-            [DllImport("WXFManager32.dll", EntryPoint = "SetXMLConfigurationEx", CharSet = CharSet.Unicode)]
+            [DllImport(WZWXFLIB32, EntryPoint = "SetXMLConfigurationEx", CharSet = CharSet.Unicode)]
             internal static extern void SetXMLConfigurationEx32(IntPtr provider, string accountInfo, IntPtr hData);
 
-            [DllImport("WXFManager32.dll", EntryPoint = "GetXMLConfigurationEx", CharSet = CharSet.Unicode)]
+            [DllImport(WZWXFLIB32, EntryPoint = "GetXMLConfigurationEx", CharSet = CharSet.Unicode)]
             internal static extern void GetXMLConfigurationEx32(IntPtr provider, IntPtr hData, StringBuilder accountInfo, ref int length);
 
 
-            [DllImport("WXFManager32.dll", EntryPoint = "GetCapabilitiesEx")]
+            [DllImport(WZWXFLIB32, EntryPoint = "GetCapabilitiesEx")]
             internal static extern WzCloudProviderCapsEx GetCapabilitiesEx32(IntPtr provider);
 
 
 
-            [DllImport("WXFManager64.dll", EntryPoint = "CreateWzExtensionsManager")]
+            [DllImport(WZWXFLIB64, EntryPoint = "CreateWzExtensionsManager")]
             internal static extern IntPtr CreateWzExtensionsManager64();
 
-            [DllImport("WXFManager64.dll", EntryPoint = "DeleteWzExtensionsManager")]
+            [DllImport(WZWXFLIB64, EntryPoint = "DeleteWzExtensionsManager")]
             internal static extern void DeleteWzExtensionsManager64(IntPtr managerPtr);
 
-            [DllImport("WXFManager64.dll", EntryPoint = "Init", CharSet = CharSet.Unicode)]
+            [DllImport(WZWXFLIB64, EntryPoint = "Init", CharSet = CharSet.Unicode)]
             internal static extern uint Init64(IntPtr managerPtr, IntPtr rootKey, string wxfKey);
 
 
-            [DllImport("WXFManager64.dll", EntryPoint = "Deinit")]
+            [DllImport(WZWXFLIB64, EntryPoint = "Deinit")]
             internal static extern void Deinit64(IntPtr managerPtr);
 
-            [DllImport("WXFManager64.dll", EntryPoint = "Login", CharSet = CharSet.Unicode)]
+            [DllImport(WZWXFLIB64, EntryPoint = "Login", CharSet = CharSet.Unicode)]
             [return: MarshalAs(UnmanagedType.I1)]
             internal static extern bool Login64([In]IntPtr WXFManager, [In]IntPtr cloudProvider, [In] string profileName, [In] IntPtr owner);
 
-            [DllImport("WXFManager64.dll", EntryPoint = "Logout", CharSet = CharSet.Unicode)]
+            [DllImport(WZWXFLIB64, EntryPoint = "Logout", CharSet = CharSet.Unicode)]
             [return: MarshalAs(UnmanagedType.I1)]
             internal static extern bool Logout64([In] IntPtr WXFManager, [In] IntPtr cloudProvider, [In] string profileName, [In] IntPtr owner);
 
-            [DllImport("WXFManager64.dll", EntryPoint = "IsAuthorized", CharSet = CharSet.Unicode)]
+            [DllImport(WZWXFLIB64, EntryPoint = "IsAuthorized", CharSet = CharSet.Unicode)]
             [return: MarshalAs(UnmanagedType.I1)]
             internal static extern bool IsAuthorized64([In] IntPtr WXFManager, [In] IntPtr cloudProvider, [In] string profileName, [In] IntPtr owner);
 
-            [DllImport("WXFManager64.dll", EntryPoint = "EnumProvidersReset")]
+            [DllImport(WZWXFLIB64, EntryPoint = "EnumProvidersReset")]
             internal static extern void EnumProvidersReset64([In] IntPtr WXFManager);
 
-            [DllImport("WXFManager64.dll", EntryPoint = "EnumStorageProviders")]
+            [DllImport(WZWXFLIB64, EntryPoint = "EnumStorageProviders")]
             internal static extern IntPtr EnumStorageProviders64([In] IntPtr WXFManager);
 
-            [DllImport("WXFManager64.dll", EntryPoint = "SetDefaultStorageProvider")]
+            [DllImport(WZWXFLIB64, EntryPoint = "SetDefaultStorageProvider")]
             [return: MarshalAs(UnmanagedType.I1)]
             internal static extern bool SetDefaultStorageProvider64(IntPtr managerPtr, IntPtr cloudSvcPtr);
 
-            [DllImport("WXFManager64.dll", EntryPoint = "GetDefaultStorageProvider")]
+            [DllImport(WZWXFLIB64, EntryPoint = "GetDefaultStorageProvider")]
             internal static extern IntPtr GetDefaultStorageProvider64(IntPtr managerPtr);
 
-            [DllImport("WXFManager64.dll", EntryPoint = "GetName")]
+            [DllImport(WZWXFLIB64, EntryPoint = "GetName")]
             internal static extern IntPtr GetName64([In] IntPtr provider);
 
-            [DllImport("WXFManager64.dll", EntryPoint = "GetShortDescription", CharSet = CharSet.Unicode)]
+            [DllImport(WZWXFLIB64, EntryPoint = "GetShortDescription", CharSet = CharSet.Unicode)]
             internal static extern int GetShortDescription64([In] IntPtr provider, [In] ElviNixProviderCaps spc, [Out] StringBuilder shortDesc, [In, Out] ref int shortDescLength);
 
-            [DllImport("WXFManager64.dll", EntryPoint = "CreateSharedList")]
+            [DllImport(WZWXFLIB64, EntryPoint = "CreateSharedList")]
             internal static extern IntPtr CreateSharedList64(IntPtr cloudSvcPtr);
 
-            [DllImport("WXFManager64.dll", EntryPoint = "GetSharedListFromOpenPicker")]
+            [DllImport(WZWXFLIB64, EntryPoint = "GetSharedListFromOpenPicker")]
             [return: MarshalAs(UnmanagedType.I1)]
             internal static extern bool GetSharedListFromOpenPicker64(IntPtr managerPtr, IntPtr cloudSvcPtr, IntPtr owner, IntPtr sharedListPtr);
 
-            [DllImport("WXFManager64.dll", EntryPoint = "GetSharedURI", CharSet = CharSet.Unicode)]
+            [DllImport(WZWXFLIB64, EntryPoint = "GetSharedURI", CharSet = CharSet.Unicode)]
             internal static extern ElviNixProviderIDs GetSharedURI64(IntPtr sharedList, int idx, StringBuilder fileName, StringBuilder shareLinks);
 
-            [DllImport("WXFManager64.dll", EntryPoint = "DeleteSharedList")]
+            [DllImport(WZWXFLIB64, EntryPoint = "DeleteSharedList")]
             internal static extern void DeleteSharedList64(IntPtr cloudSvcPtr, IntPtr sharedListPtr);
 
-            [DllImport("WXFManager64.dll", EntryPoint = "ShowProviderOptions", CharSet = CharSet.Unicode)]
+            [DllImport(WZWXFLIB64, EntryPoint = "ShowProviderOptions", CharSet = CharSet.Unicode)]
             [return: MarshalAs(UnmanagedType.I1)]
             internal static extern bool ShowProviderOptions64(IntPtr managerPtr, ElviNixProviderIDs spid, ElviNixProviderCaps spc, string hinstApp, IntPtr owner);
 
-            [DllImport("WXFManager64.dll", EntryPoint = "ShowProviderOptionsWhenNoOptionsSet", CharSet = CharSet.Unicode)]
+            [DllImport(WZWXFLIB64, EntryPoint = "ShowProviderOptionsWhenNoOptionsSet", CharSet = CharSet.Unicode)]
             [return: MarshalAs(UnmanagedType.I1)]
             internal static extern bool ShowProviderOptionsWhenNoOptionsSet64(IntPtr managerPtr, ElviNixProviderIDs spid, ElviNixProviderCaps spc, string hinstApp, IntPtr owner);
 
-            [DllImport("WXFManager64.dll", EntryPoint = "IsProviderSupport")]
+            [DllImport(WZWXFLIB64, EntryPoint = "IsProviderSupport")]
             [return: MarshalAs(UnmanagedType.I1)]
             internal static extern bool IsProviderSupport64(IntPtr managerPtr, ElviNixProviderIDs spid, ElviNixProviderCaps spc);
 
-            [DllImport("WXFManager64.dll", EntryPoint = "GetCloudDiskSpace")]
+            [DllImport(WZWXFLIB64, EntryPoint = "GetCloudDiskSpace")]
             [return: MarshalAs(UnmanagedType.I1)]
             internal static extern bool GetCloudDiskSpace64(IntPtr cloudProvider, [Out] out UInt64 freeSpace, [Out] out UInt64 totalSpace);
 
-            [DllImport("WXFManager64.dll", EntryPoint = "CreatePrivateOptionsData")]
+            [DllImport(WZWXFLIB64, EntryPoint = "CreatePrivateOptionsData")]
             internal static extern IntPtr CreatePrivateOptionsData64(IntPtr managerPtr, ElviNixProviderIDs spid, ElviNixProviderCaps spc);
 
-            [DllImport("WXFManager64.dll", EntryPoint = "IsProviderOptionsSetEx")]
+            [DllImport(WZWXFLIB64, EntryPoint = "IsProviderOptionsSetEx")]
             [return: MarshalAs(UnmanagedType.I1)]
             internal static extern bool IsProviderOptionsSetEx64(IntPtr provider, IntPtr data);
 
-            [DllImport("WXFManager64.dll", EntryPoint = "RegisterPrivateOptionsData")]
+            [DllImport(WZWXFLIB64, EntryPoint = "RegisterPrivateOptionsData")]
             [return: MarshalAs(UnmanagedType.I1)]
             internal static extern bool RegisterPrivateOptionsData64(IntPtr managerPtr, ElviNixProviderIDs spid, ElviNixProviderCaps spc, IntPtr data);
 
-            [DllImport("WXFManager64.dll", EntryPoint = "UnregisterPrivateOptionsData")]
+            [DllImport(WZWXFLIB64, EntryPoint = "UnregisterPrivateOptionsData")]
             [return: MarshalAs(UnmanagedType.I1)]
             internal static extern bool UnregisterPrivateOptionsData64(IntPtr managerPtr, ElviNixProviderIDs spid, ElviNixProviderCaps spc);
 
-            [DllImport("WXFManager64.dll", EntryPoint = "DestroyPrivateOptionsData")]
+            [DllImport(WZWXFLIB64, EntryPoint = "DestroyPrivateOptionsData")]
             internal static extern void DestroyPrivateOptionsData64(IntPtr managerPtr, ElviNixProviderIDs spid, ElviNixProviderCaps spc, IntPtr data);
 
-            [DllImport("WXFManager64.dll", EntryPoint = "GetConfigurationEx")]
+            [DllImport(WZWXFLIB64, EntryPoint = "GetConfigurationEx")]
             [return: MarshalAs(UnmanagedType.I1)]
             internal static extern bool GetConfigurationEx64(IntPtr provider, ElviNixProviderCaps spc, IntPtr owner, IntPtr data);
 
-            [DllImport("WXFManager64.dll", EntryPoint = "GetProviderInstance")]
+            [DllImport(WZWXFLIB64, EntryPoint = "GetProviderInstance")]
             internal static extern IntPtr GetProviderInstance64(IntPtr managerPtr, ElviNixProviderIDs spid, ElviNixProviderCaps spc);
 
-            [DllImport("WXFManager64.dll", EntryPoint = "ShowOptionsDialogEx")]
+            [DllImport(WZWXFLIB64, EntryPoint = "ShowOptionsDialogEx")]
             [return: MarshalAs(UnmanagedType.I1)]
             internal static extern bool ShowOptionsDialogEx64(IntPtr provider, IntPtr owner, ElviNixProviderCaps spc, WzWizardPageTypes wpt, IntPtr hData);
 
-            [DllImport("WXFManager64.dll", EntryPoint = "GetBitmap")]
+            [DllImport(WZWXFLIB64, EntryPoint = "GetBitmap")]
             internal static extern IntPtr GetBitmap64(IntPtr baseProvider, ElviNixProviderCaps spc, WzWxfImageSizes wis);
 
-            [DllImport("WXFManager64.dll", EntryPoint = "SetProviderTarget", CharSet = CharSet.Unicode)]
+            [DllImport(WZWXFLIB64, EntryPoint = "SetProviderTarget", CharSet = CharSet.Unicode)]
             internal static extern void SetProviderTarget64(IntPtr managerPtr, string strTarget);
 
-            [DllImport("WXFManager64.dll", EntryPoint = "GetProviderTarget")]
+            [DllImport(WZWXFLIB64, EntryPoint = "GetProviderTarget")]
             internal static extern IntPtr GetProviderTarget64(IntPtr managerPtr);
 
-            [DllImport("WXFManager64.dll", EntryPoint = "SelectProviders")]
+            [DllImport(WZWXFLIB64, EntryPoint = "SelectProviders")]
             [return: MarshalAs(UnmanagedType.I1)]
             internal static extern bool SelectProviders64(IntPtr managerPtr, WzSetSelectedOptions sso, ElviNixProviderIDs spid, ElviNixProviderCaps spc);
 
-            [DllImport("WXFManager64.dll", EntryPoint = "ExecuteTransforms", CharSet = CharSet.Unicode)]
+            [DllImport(WZWXFLIB64, EntryPoint = "ExecuteTransforms", CharSet = CharSet.Unicode)]
             [return: MarshalAs(UnmanagedType.I1)]
             internal static extern bool ExecuteTransforms64(IntPtr managerPtr, bool fResetSelections,
                 IntPtr hwndParent,
@@ -346,26 +346,26 @@ namespace MiraTia.API
                 IsCancelled isCancelled,
                 IntPtr context);
 
-            [DllImport("WXFManager64.dll", EntryPoint = "ProviderAccountLocked", CharSet = CharSet.Unicode)]
+            [DllImport(WZWXFLIB64, EntryPoint = "ProviderAccountLocked", CharSet = CharSet.Unicode)]
             [return: MarshalAs(UnmanagedType.I1)]
             internal static extern bool ProviderAccountLocked64(string strTarget, int readCap);
 
-            [DllImport("WXFManager64.dll", EntryPoint = "GetMaxUploadFileSizeEx", CharSet = CharSet.Unicode)]
+            [DllImport(WZWXFLIB64, EntryPoint = "GetMaxUploadFileSizeEx", CharSet = CharSet.Unicode)]
             internal static extern UInt64 GetMaxUploadFileSizeEx64(IntPtr cloudProvider);
 
-            [DllImport("WXFManager64.dll", EntryPoint = "GetLastErrorOfProvider", CharSet = CharSet.Unicode)]
+            [DllImport(WZWXFLIB64, EntryPoint = "GetLastErrorOfProvider", CharSet = CharSet.Unicode)]
             internal static extern void GetLastErrorOfProvider64(IntPtr provider, string file, StringBuilder lastError, ref int errorLength);
 
-            [DllImport("WXFManager64.dll", EntryPoint = "GetLastErrorCodeOfProvider", CharSet = CharSet.Unicode)]
+            [DllImport(WZWXFLIB64, EntryPoint = "GetLastErrorCodeOfProvider", CharSet = CharSet.Unicode)]
             internal static extern int GetLastErrorCodeOfProvider64(IntPtr provider);
 
-            [DllImport("WXFManager64.dll", EntryPoint = "SetXMLConfigurationEx", CharSet = CharSet.Unicode)]
+            [DllImport(WZWXFLIB64, EntryPoint = "SetXMLConfigurationEx", CharSet = CharSet.Unicode)]
             internal static extern void SetXMLConfigurationEx64(IntPtr provider, string accountInfo, IntPtr hData);
 
-            [DllImport("WXFManager64.dll", EntryPoint = "GetXMLConfigurationEx", CharSet = CharSet.Unicode)]
+            [DllImport(WZWXFLIB64, EntryPoint = "GetXMLConfigurationEx", CharSet = CharSet.Unicode)]
             internal static extern void GetXMLConfigurationEx64(IntPtr provider, IntPtr hData, StringBuilder accountInfo, ref int length);
 
-            [DllImport("WXFManager64.dll", EntryPoint = "GetCapabilitiesEx")]
+            [DllImport(WZWXFLIB64, EntryPoint = "GetCapabilitiesEx")]
             internal static extern WzCloudProviderCapsEx GetCapabilitiesEx64(IntPtr provider);
 
             /// <summary>

@@ -53,7 +53,7 @@ namespace MiraTia.API
 			{
 				// A name that fails validation is dropped silently, leaving the stored value
 				// unchanged.
-				if ((Misc.ValidateFilespec(value, ValidateFileFlag.VFNF_NO_PATH) ==0))
+				if (Misc.ValidateFilespec(value, ValidateFileFlag.VFNF_NO_PATH) == ValidateFileResult.VFN_OK)
 					SetRegistryValue(Registry.CurrentUser, COURIER_PATH, "DefaultZipName", value);
 			}
 
@@ -62,7 +62,7 @@ namespace MiraTia.API
 				string defaultZipName = GetRegistryValue(Registry.CurrentUser, COURIER_PATH, "DefaultZipName");
 				// A stored value that fails validation, or a missing one, reads as null, not as an
 				// error.
-				if ((Misc.ValidateFilespec(defaultZipName, ValidateFileFlag.VFNF_NO_PATH) == 0))
+				if (Misc.ValidateFilespec(defaultZipName, ValidateFileFlag.VFNF_NO_PATH) == ValidateFileResult.VFN_OK)
 					return defaultZipName;
 				else
 					return null;
@@ -364,7 +364,7 @@ namespace MiraTia.API
         {
 			get
 			{
-		        return	CheckRegistrykey64(@"Software\BeldeTo Computing\QuavoTor Express for Outlook");
+		        return	CheckRegistrykey64(PRE_ROOT_PATH + "QuavoTor Express for Outlook");
 			}
 		}
 

@@ -79,10 +79,9 @@ namespace MiraTia.Utils
 				// repeating until it succeeds or fails otherwise. Other errors are swallowed.
 				if (hresult == unchecked((int)0x80070020))
 				{
-					TimerCallback tcb = null;
-					tcb = (_) =>
+					TimerCallback tcb = (timer) =>
 					{
-						((System.Threading.Timer)_).Dispose();
+						((System.Threading.Timer)timer).Dispose();
 						DeleteDirectory(path);
 					};
 

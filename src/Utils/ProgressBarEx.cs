@@ -45,7 +45,7 @@ namespace MiraTia.Utils
 		/// This hides base Value rather than overriding it, so the extra PBM_SETPOS only happens
 		/// when the setter is called through a ProgressBarEx reference.
 		/// </summary>
-		public int Value
+		public new int Value
 		{
 			get
 			{
@@ -232,7 +232,7 @@ namespace MiraTia.Utils
 			int drawableWidth = Width - 1;
 
 			// Draw the progress
-			int progressWidth = Convert.ToInt32((double)(Width * Value) / (double)Maximum) + 4;
+			int progressWidth = Convert.ToInt32((double)(Width * Value) / Maximum) + 4;
 
 			int step = chunkBitmap.Width + ProgressBarRenderer.ChunkSpaceThickness;
 			for (int x = 4; x < progressWidth; x += step)
@@ -313,7 +313,7 @@ namespace MiraTia.Utils
 			hue /= 60f;
 			// For example, hue 90 is sextant 1: 1.5 - 2 = -0.5, so fMid = fMin + 0.5 * (fMax -
 			// fMin), and red is mid, green max and blue min.
-			hue -= 2f * (float)Math.Floor((((float)iSextant + 1f) % 6f) / 2f);
+			hue -= 2f * (float)Math.Floor(((iSextant + 1f) % 6f) / 2f);
 			if (0 == iSextant % 2)
 				fMid = hue * (fMax - fMin) + fMin;
 			else
